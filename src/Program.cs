@@ -53,11 +53,6 @@ namespace Lanvotix
             }
         }
 
-
-        private static System.Reflection.Assembly tempAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-
-
-
         /// <summary>
         /// 创建 UpdateList.xml 升级配置文件
         /// </summary>
