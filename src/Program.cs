@@ -21,7 +21,7 @@ namespace Lanvotix
             string fileName = "UpdateList.xml";
             if (System.IO.File.Exists(fileName) == false)
                 Create_UpdateListXml(fileName);
-            // p is never assigned in the shown code, so this branch is always taken.
+            // p is never assigned, so this branch is always taken.
             if (p == null)
             {
                 AutoUpdate.FrmUpdate fr = new AutoUpdate.FrmUpdate();
